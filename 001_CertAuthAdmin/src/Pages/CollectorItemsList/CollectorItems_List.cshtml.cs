@@ -1,8 +1,6 @@
 using CertAuth.Domain;
 using CertAuthAdmin.Controllers;
 using CertAuthAdmin.Models;
-using CertAuthAdmin.Pages.collectorsList;
-using CertAuthAdmin.Pages.itemsList;
 using CertAuth.Data;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -27,7 +25,7 @@ namespace CertAuthAdmin.Pages.CollectorItemsList
         }
 
         [BindProperty]
-        public IList<CollectorItemsList> CollectorItemsList { get; set; }
+        public IList<CertAuth.Domain.CollectorItemsList> CollectorItemsList { get; set; }
 
         [BindProperty(SupportsGet = true,Name = "editID")]
         public int editID { get; set; }

@@ -27,7 +27,7 @@ namespace CertAuthAdmin.Pages.Collectors
 
         }
 
-        public IList<Collectors> Collectors { get; set; }
+        public IList<CertAuth.Domain.Collectors> Collectors { get; set; }
 
         public IList<CollectorsLst> Clctrs { get; set; }
 

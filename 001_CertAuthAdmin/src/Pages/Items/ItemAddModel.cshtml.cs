@@ -31,7 +31,7 @@ namespace CertAuthAdmin.Pages.Items
 
         [BindProperty]
         public CertAuth.Domain.Items Items { get; set; }
-        public List<VendorMstr> VenMstr { get; set; }
+        public List<CertAuth.Domain.VendorMstr> VenMstr { get; set; }
         public SelectList slStatus { get; set; }
         public SelectList slItmType { get; set; }
         public SelectList slItmSubType { get; set; }
@@ -82,7 +82,7 @@ namespace CertAuthAdmin.Pages.Items
             VenMstr = _context.VendorMstr.ToList();
             sliVendor = new List<SelectListItem>();
             // IsSlctd is never set true here, so no vendor starts selected on a new item.
-            foreach (VendorMstr vm in VenMstr)
+            foreach (CertAuth.Domain.VendorMstr vm in VenMstr)
             {
                 sliVendor.Add(new SelectListItem
                 {

@@ -34,7 +34,7 @@ namespace CertAuthAdmin.Pages.Items
         public int editID { get; set; }
         [BindProperty(Name = "RFIDTag", SupportsGet = true)]
         public string RFIDTag { get; set; }
-        public List<VendorMstr> VenMstr { get; set; }
+        public List<CertAuth.Domain.VendorMstr> VenMstr { get; set; }
         public SelectList slStatus { get; set; }
         public SelectList slItmType { get; set; }
         public SelectList slItmSubType { get; set; }
@@ -144,7 +144,7 @@ namespace CertAuthAdmin.Pages.Items
                 VenMstr = _context.VendorMstr.ToList();
                 sliVendor = new List<SelectListItem>();
                 // No vendor is preselected; the view binds the item's own vendor key instead.
-                foreach (VendorMstr vm in VenMstr)
+                foreach (CertAuth.Domain.VendorMstr vm in VenMstr)
                 {
                     sliVendor.Add(new SelectListItem
                     {

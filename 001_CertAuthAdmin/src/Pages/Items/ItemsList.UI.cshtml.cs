@@ -27,7 +27,7 @@ namespace CertAuthAdmin.Pages.Items
 
         }
 
-        public IList<Items> Items { get; set; }
+        public IList<CertAuth.Domain.Items> Items { get; set; }
 
         public IList<Items_WD> ItemsWD { get; set; }
 

@@ -1,7 +1,6 @@
 using CertAuth.Data;
 using CertAuth.Domain;
 using CertAuthAdmin.Models;
-using CertAuthAdmin.Pages.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Mvc.RazorPages;
@@ -40,8 +39,8 @@ namespace CertAuthAdmin.Pages.RFIDTagMaster
         public SelectList slVendor { get; set; }
         public List<SelectListItem> sliVendor { get; set; }
         public List<CertAuth.Domain.TableDtl> tblDtl { get; set; }
-        public List<VendorMstr> VenMstr { get; set; }
-        public VendorMstr tblVendrMstr { get; set; }
+        public List<CertAuth.Domain.VendorMstr> VenMstr { get; set; }
+        public CertAuth.Domain.VendorMstr tblVendrMstr { get; set; }
         public async Task<IActionResult> OnPostAsync()
         {
             if (Exists(RFIDTagMstr.TagUID))
@@ -88,7 +87,7 @@ namespace CertAuthAdmin.Pages.RFIDTagMaster
             VenMstr = _context.VendorMstr.ToList();
 
             sliVendor = new List<SelectListItem>();
-            foreach (VendorMstr m in VenMstr)
+            foreach (CertAuth.Domain.VendorMstr m in VenMstr)
             {
                 sliVendor.Add(new SelectListItem { Value = m.Id.ToString(), Text = m.VendorName, Selected = SetSelected });
                 SetSelected = false;

@@ -28,7 +28,7 @@ namespace CertAuthAdmin.Pages.RFIDTagMaster
         public string TempVendr { get; set; }
         [BindProperty(Name = "TUID", SupportsGet = true)]
         public string TUID { get; set; }
-        public List<VendorMstr> VndrMstr { get; set; }
+        public List<CertAuth.Domain.VendorMstr> VndrMstr { get; set; }
         public SelectList slStatus { get; set; }
         public SelectList slVendor { get; set; }
         public List<SelectListItem> sliVendor { get; set; }
@@ -107,10 +107,10 @@ namespace CertAuthAdmin.Pages.RFIDTagMaster
             bool IsSlctd = false;
             VenMstr = _context.VendorMstr.ToList();
             sliVendor = new List<SelectListItem>();
-            VndrMstr = new List<VendorMstr>();
+            VndrMstr = new List<CertAuth.Domain.VendorMstr>();
             // Only the vendor whose Id equals SoldToVendorKey is marked selected; IsSlctd is reset
             // after each item so one match never carries over.
-            foreach (VendorMstr vm in VenMstr)
+            foreach (CertAuth.Domain.VendorMstr vm in VenMstr)
             {
                 if (vm.Id == RFIDTagMstr.SoldToVendorKey)
                 {

@@ -20,7 +20,7 @@ namespace CertAuthAdmin.Pages.Users
 
         [BindProperty]
         public CertAuth.Domain.User user { get; set; }
-        public List<TableDtl> tblDtl { get; set; }
+        public List<CertAuth.Domain.TableDtl> tblDtl { get; set; }
 
         public SelectList slUserType { get; set; }
         public SelectList slOrganizations { get; set; }

@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using CertAuthAdmin.Models;
 using Newtonsoft.Json;
 using System.Text.Json;
-using CertAuthAdmin.Pages.Shared;
 
 namespace CertAuthAdmin.Pages.Users
 {

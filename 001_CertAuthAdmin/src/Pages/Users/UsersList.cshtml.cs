@@ -1,7 +1,6 @@
 using CertAuth.Data;
 using CertAuth.Domain;
 using CertAuthAdmin.Models;
-using CertAuthAdmin.Pages.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Collections.Generic;

@@ -29,6 +29,7 @@ namespace CertAuthAdmin.Tests
             Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b =>
                 b.ConfigureAppConfiguration((_, cfg) => cfg.AddInMemoryCollection(
                     new Dictionary<string, string> { ["ConnectionStrings:TESTGarneriaDB"] = ConnStr })));
+            Factory.CreateClient(); // starts the site, which hands the connection string to Globals
         }
 
         public HttpClient Client() => Factory.CreateClient();

@@ -1,10 +1,9 @@
 // Stand-in for the DevExtreme ASP.NET server libraries, written from this program's callers:
-// turns the client's filter arrays (["field", "op", value], groups joined by "and"/"or", ["!", ...])
+// turns the client's filter arrays (["field", "op", value], lists joined by "and"/"or", ["!", [...]])
 // and group keys into LINQ expressions.
 using System;
 using System.Collections;
 using System.Globalization;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 
@@ -14,34 +13,24 @@ namespace DevExtreme.AspNet.Data
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        // The browser store writes dates as M/d/yyyy[ HH:mm:ss.fff] in its local time.
-        static readonly string[] DateFormats =
-        {
-            "M/d/yyyy", "M/d/yyyy HH:mm:ss.fff", "M/d/yyyy HH:mm:ss", "M/d/yyyy H:mm",
-            "yyyy/M/d", "yyyy/M/d HH:mm:ss", "yyyy/M/d HH:mm:ss.fff",
-        };
-
         public static Expression Build(ParameterExpression p, IList filter)
         {
             if (filter == null || filter.Count == 0) return null;
             if (filter[0] is string head)
-            {
-                if (head == "!" && filter.Count == 2 && filter[1] is IList inner)
-                    return Expression.Not(Build(p, inner));
-                if (filter.Count == 2) return Condition(p, head, "=", filter[1]);
-                return Condition(p, head, Convert.ToString(filter[1], Inv), filter[2]);
-            }
-            // A group: conditions joined by "and"/"or"; two conditions side by side mean "and".
+                return head == "!" && filter[1] is IList inner ? Expression.Not(Build(p, inner))
+                    : filter.Count == 2 ? Condition(p, head, "=", filter[1])
+                    : Condition(p, head, Convert.ToString(filter[1], Inv), filter[2]);
+            // Conditions joined by "and"/"or"; two side by side mean "and".
             Expression result = null;
             bool or = false;
             foreach (var item in filter)
             {
-                if (item is string join) { or = join.Equals("or", StringComparison.OrdinalIgnoreCase); continue; }
-                if (item is not IList part) continue;
-                var e = Build(p, part);
-                if (e == null) continue;
-                result = result == null ? e : or ? Expression.OrElse(result, e) : Expression.AndAlso(result, e);
-                or = false;
+                if (item is string join) or = join.Equals("or", StringComparison.OrdinalIgnoreCase);
+                else if (item is IList part && Build(p, part) is Expression e)
+                {
+                    result = result == null ? e : or ? Expression.OrElse(result, e) : Expression.AndAlso(result, e);
+                    or = false;
+                }
             }
             return result;
         }
@@ -50,25 +39,21 @@ namespace DevExtreme.AspNet.Data
         {
             var m = Member(p, field);
             var type = Nullable.GetUnderlyingType(m.Type) ?? m.Type;
+            bool canBeNull = !m.Type.IsValueType || m.Type != type;
             op = (op ?? "=").ToLowerInvariant();
             if (op is "contains" or "notcontains" or "startswith" or "endswith")
             {
                 Expression s = type == typeof(string) ? m : Expression.Call(m, m.Type.GetMethod("ToString", Type.EmptyTypes));
-                var text = Param(Convert.ToString(value, Inv) ?? "", typeof(string));
                 var method = op == "startswith" ? "StartsWith" : op == "endswith" ? "EndsWith" : "Contains";
-                Expression call = Expression.Call(s, typeof(string).GetMethod(method, new[] { typeof(string) }), text);
-                if (!m.Type.IsValueType || m.Type != type)
-                {
-                    var isNull = Expression.Equal(m, Expression.Constant(null, m.Type));
-                    return op == "notcontains" ? Expression.OrElse(isNull, Expression.Not(call)) : Expression.AndAlso(Expression.Not(isNull), call);
-                }
-                return op == "notcontains" ? Expression.Not(call) : call;
+                Expression call = Expression.Call(s, typeof(string).GetMethod(method, new[] { typeof(string) }), Param(Convert.ToString(value, Inv) ?? "", typeof(string)));
+                var isNull = canBeNull ? Expression.Equal(m, Expression.Constant(null, m.Type)) : null;
+                if (op == "notcontains")
+                    return isNull == null ? Expression.Not(call) : Expression.OrElse(isNull, Expression.Not(call));
+                return isNull == null ? call : Expression.AndAlso(Expression.Not(isNull), call);
             }
             if (!TryConvert(value, type, out var converted))
                 return Expression.Constant(op == "<>");
-            Expression left = m;
-            if (converted == null && m.Type.IsValueType && m.Type == type)
-                left = Expression.Convert(m, typeof(Nullable<>).MakeGenericType(type));
+            Expression left = converted == null && !canBeNull ? Expression.Convert(m, typeof(Nullable<>).MakeGenericType(type)) : m;
             var right = Param(converted, left.Type);
             if (type == typeof(string) && op is "<" or ">" or "<=" or ">=")
             {
@@ -87,7 +72,7 @@ namespace DevExtreme.AspNet.Data
             };
         }
 
-        // A captured value, so the provider sends it as a query parameter.
+        // A captured value, which the provider sends as a query parameter.
         static Expression Param(object value, Type type)
         {
             var box = Activator.CreateInstance(typeof(Box<>).MakeGenericType(type));
@@ -95,23 +80,24 @@ namespace DevExtreme.AspNet.Data
             return Expression.Field(Expression.Constant(box), "Value");
         }
 
+#pragma warning disable CS0649 // set by reflection
         sealed class Box<T> { public T Value; }
+#pragma warning restore CS0649
 
         static bool TryConvert(object value, Type type, out object result)
         {
             result = null;
-            if (value == null) return true;
             var text = Convert.ToString(value, Inv);
             try
             {
-                if (type == typeof(string)) result = text;
-                else if (type == typeof(DateTime)) result = value is string s ? ParseDate(s) : Convert.ToDateTime(value, Inv);
-                else if (type == typeof(DateTimeOffset)) result = new DateTimeOffset(ParseDate(text));
-                else if (type == typeof(Guid)) result = Guid.Parse(text);
-                else if (type == typeof(bool)) result = value is bool b ? b : bool.Parse(text);
-                else if (type.IsEnum) result = value is string ? Enum.Parse(type, text, true) : Enum.ToObject(type, Convert.ToInt64(value, Inv));
-                else if (text.Length == 0) return false;
-                else result = Convert.ChangeType(value, type, Inv);
+                if (value == null) return true;
+                result = type == typeof(string) ? text
+                    : type == typeof(DateTime) ? (value is string ? ParseDate(text) : Convert.ToDateTime(value, Inv))
+                    : type == typeof(DateTimeOffset) ? new DateTimeOffset(ParseDate(text))
+                    : type == typeof(Guid) ? Guid.Parse(text)
+                    : type == typeof(bool) ? bool.Parse(text)
+                    : type.IsEnum ? (value is string ? Enum.Parse(type, text, true) : Enum.ToObject(type, Convert.ToInt64(value, Inv)))
+                    : Convert.ChangeType(value, type, Inv);
                 return true;
             }
             catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException or ArgumentException)
@@ -120,25 +106,19 @@ namespace DevExtreme.AspNet.Data
             }
         }
 
+        // The browser store writes dates as M/d/yyyy[ HH:mm:ss.fff] in local time, or as the data's own
+        // ISO 8601 text ("2024-01-05T10:00:00", maybe with "Z"), which is taken as the clock time written.
         static DateTime ParseDate(string s)
-        {
-            if (DateTime.TryParseExact(s, DateFormats, Inv, DateTimeStyles.AllowWhiteSpaces, out var d)) return d;
-            // ISO 8601 ("2024-01-05T10:00:00", with or without "Z"): the clock time as written.
-            var iso = DateTime.Parse(s, Inv, DateTimeStyles.RoundtripKind);
-            return DateTime.SpecifyKind(iso, DateTimeKind.Unspecified);
-        }
+            => DateTime.TryParseExact(s, new[] { "M/d/yyyy", "M/d/yyyy HH:mm:ss.fff", "M/d/yyyy HH:mm:ss" }, Inv, DateTimeStyles.None, out var d) ? d
+                : DateTime.SpecifyKind(DateTime.Parse(s, Inv, DateTimeStyles.RoundtripKind), DateTimeKind.Unspecified);
 
-        /// <summary>A member path such as "Name" or "Vendor.Name", matched without regard to case.</summary>
+        /// <summary>A member path such as "Name" or "Vendor.Name", in any case.</summary>
         public static Expression Member(Expression p, string path)
         {
-            Expression e = p;
             foreach (var name in path.Split('.'))
-            {
-                var prop = e.Type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
-                    ?? throw new ArgumentException($"'{name}' is not a member of {e.Type.Name}.");
-                e = Expression.Property(e, prop);
-            }
-            return e;
+                p = Expression.Property(p, p.Type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
+                    ?? throw new ArgumentException($"'{name}' is not a member of {p.Type.Name}."));
+            return p;
         }
 
         public static bool IsSimple(Type t)
@@ -147,7 +127,7 @@ namespace DevExtreme.AspNet.Data
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(DateTimeOffset) || t == typeof(Guid);
         }
 
-        /// <summary>The key a group level sorts and groups by: the member, a date part of it, or it rounded down to a step.</summary>
+        /// <summary>What a group level groups by: the member, a date part of it, or it rounded down to a step.</summary>
         public static Expression GroupKey(ParameterExpression p, GroupingInfo g)
         {
             var m = Member(p, g.Selector);
@@ -157,20 +137,15 @@ namespace DevExtreme.AspNet.Data
             if (decimal.TryParse(interval, NumberStyles.Number, Inv, out var step))
                 return Expression.Subtract(m, Expression.Modulo(m, Expression.Constant(Convert.ChangeType(step, type, Inv), m.Type)));
             Expression d = m.Type == type ? m : Expression.Property(m, "Value");
-            Expression part = interval.ToLowerInvariant() switch
+            Expression Part(string name) => Expression.Property(d, name);
+            var part = interval.ToLowerInvariant() switch
             {
-                "year" => Expression.Property(d, "Year"),
-                "quarter" => Expression.Divide(Expression.Add(Expression.Property(d, "Month"), Expression.Constant(2)), Expression.Constant(3)),
-                "month" => Expression.Property(d, "Month"),
-                "day" => Expression.Property(d, "Day"),
-                "dayofweek" => Expression.Convert(Expression.Property(d, "DayOfWeek"), typeof(int)),
-                "hour" => Expression.Property(d, "Hour"),
-                "minute" => Expression.Property(d, "Minute"),
-                "second" => Expression.Property(d, "Second"),
+                "quarter" => Expression.Divide(Expression.Add(Part("Month"), Expression.Constant(2)), Expression.Constant(3)),
+                "dayofweek" => Expression.Convert(Part("DayOfWeek"), typeof(int)),
+                "year" or "month" or "day" or "hour" or "minute" or "second" => Part(char.ToUpperInvariant(interval[0]) + interval[1..].ToLowerInvariant()),
                 _ => throw new NotSupportedException($"Group interval '{interval}' is not supported."),
             };
-            if (m.Type == type) return part;
-            return Expression.Condition(Expression.Equal(m, Expression.Constant(null, m.Type)),
+            return m.Type == type ? part : Expression.Condition(Expression.Equal(m, Expression.Constant(null, m.Type)),
                 Expression.Constant(null, typeof(int?)), Expression.Convert(part, typeof(int?)));
         }
     }

@@ -5,10 +5,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace DevExtreme.AspNet.Data
 {
-    /// <summary>One sort level: member path and direction.</summary>
     public class SortingInfo
     {
         public string Selector { get; set; }
@@ -20,14 +20,8 @@ namespace DevExtreme.AspNet.Data
     public class GroupingInfo : SortingInfo
     {
         public bool? IsExpanded { get; set; }
+        [JsonConverter(typeof(TextConverter))]
         public string GroupInterval { get; set; }
-    }
-
-    /// <summary>One summary item: member path and "count", "sum", "min", "max" or "avg".</summary>
-    public class SummaryInfo
-    {
-        public string Selector { get; set; }
-        public string SummaryType { get; set; }
     }
 
     public class DataSourceLoadOptionsBase
@@ -39,63 +33,58 @@ namespace DevExtreme.AspNet.Data
         public bool IsCountQuery { get; set; }
         public SortingInfo[] Sort { get; set; }
         public GroupingInfo[] Group { get; set; }
-        /// <summary>Filter expression as nested lists of strings, numbers, booleans and nulls.</summary>
+        /// <summary>Nested lists of strings, numbers, booleans and nulls, e.g. [["Name","contains","x"],"or",["Id","=",3]].</summary>
         public IList Filter { get; set; }
-        public SummaryInfo[] TotalSummary { get; set; }
         public string[] SearchExpr { get; set; }
         public string SearchOperation { get; set; }
         public object SearchValue { get; set; }
-        /// <summary>Members that make the paging order stable; "Id" is used when none is given.</summary>
+        /// <summary>Members that make the paging order stable; "Id" or the first simple member when none is given.</summary>
         public string[] PrimaryKey { get; set; }
 
-        /// <summary>Fills the options from raw request values (names as the client sends them).</summary>
+        /// <summary>Fills the options from the raw request values, by the names the client sends.</summary>
         public static void Parse(DataSourceLoadOptionsBase o, Func<string, string> value)
         {
-            int Int(string k) => int.TryParse(value(k), NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : 0;
-            bool Bool(string k) => bool.TryParse(value(k), out var b) && b;
-            T Json<T>(string k) where T : class
+            T Json<T>(string name) where T : class
             {
-                var s = value(k);
-                return string.IsNullOrEmpty(s) ? null : JsonSerializer.Deserialize<T>(s, JsonOptions);
+                var s = value(name);
+                return string.IsNullOrEmpty(s) ? null : JsonSerializer.Deserialize<T>(s, Options);
             }
-            o.Skip = Int("skip");
-            o.Take = Int("take");
-            o.RequireTotalCount = Bool("requireTotalCount");
-            o.RequireGroupCount = Bool("requireGroupCount");
-            o.IsCountQuery = Bool("isCountQuery");
+            o.Skip = int.TryParse(value("skip"), out var skip) ? skip : 0;
+            o.Take = int.TryParse(value("take"), out var take) ? take : 0;
+            o.RequireTotalCount = bool.TryParse(value("requireTotalCount"), out var b) && b;
+            o.RequireGroupCount = bool.TryParse(value("requireGroupCount"), out b) && b;
+            o.IsCountQuery = bool.TryParse(value("isCountQuery"), out b) && b;
             o.Sort = Json<SortingInfo[]>("sort");
             o.Group = Json<GroupingInfo[]>("group");
-            o.TotalSummary = Json<SummaryInfo[]>("totalSummary");
             var filter = value("filter");
             if (!string.IsNullOrEmpty(filter))
-                o.Filter = ToPlain(JsonDocument.Parse(filter).RootElement) as IList;
+                o.Filter = Plain(JsonDocument.Parse(filter).RootElement) as IList;
             var search = value("searchExpr");
             if (!string.IsNullOrEmpty(search))
-                o.SearchExpr = search.TrimStart().StartsWith('[') ? JsonSerializer.Deserialize<string[]>(search) : new[] { search.Trim('"') };
+                o.SearchExpr = search.StartsWith('[') ? Json<string[]>("searchExpr") : new[] { search.Trim('"') };
             o.SearchOperation = value("searchOperation");
             o.SearchValue = value("searchValue");
         }
 
-        static readonly JsonSerializerOptions JsonOptions = new() { PropertyNameCaseInsensitive = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString };
+        static readonly JsonSerializerOptions Options = new() { PropertyNameCaseInsensitive = true };
 
-        static object ToPlain(JsonElement e)
+        static object Plain(JsonElement e) => e.ValueKind switch
         {
-            switch (e.ValueKind)
-            {
-                case JsonValueKind.Array:
-                    var list = new List<object>();
-                    foreach (var i in e.EnumerateArray()) list.Add(ToPlain(i));
-                    return list;
-                case JsonValueKind.String: return e.GetString();
-                case JsonValueKind.True: return true;
-                case JsonValueKind.False: return false;
-                case JsonValueKind.Number:
-                    if (e.TryGetInt64(out var l)) return l;
-                    if (e.TryGetDecimal(out var d)) return d;
-                    return e.GetDouble();
-                case JsonValueKind.Object: return e.GetRawText();
-                default: return null;
-            }
-        }
+            JsonValueKind.Array => new List<object>(System.Linq.Enumerable.Select(e.EnumerateArray(), Plain)),
+            JsonValueKind.String => e.GetString(),
+            JsonValueKind.True => true,
+            JsonValueKind.False => false,
+            JsonValueKind.Number => e.TryGetInt64(out var l) ? l : e.TryGetDecimal(out var d) ? d : e.GetDouble(),
+            JsonValueKind.Object => e.GetRawText(),
+            _ => null,
+        };
+    }
+
+    /// <summary>Reads a JSON string or number as text.</summary>
+    internal sealed class TextConverter : JsonConverter<string>
+    {
+        public override string Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
+            => r.TokenType == JsonTokenType.Number ? r.GetDecimal().ToString(CultureInfo.InvariantCulture) : r.GetString();
+        public override void Write(Utf8JsonWriter w, string v, JsonSerializerOptions o) => w.WriteStringValue(v);
     }
 }

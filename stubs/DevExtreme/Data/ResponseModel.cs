@@ -1,5 +1,5 @@
 // Stand-in for the DevExtreme ASP.NET server libraries, written from this program's callers:
-// the JSON shapes the browser's DevExpress.data.AspNet store reads back.
+// the JSON shapes that the browser's DevExpress.data.AspNet store reads back.
 using System.Collections;
 using System.Text.Json.Serialization;
 
@@ -10,11 +10,11 @@ namespace DevExtreme.AspNet.Data.ResponseModel
         [JsonPropertyName("data")]
         public IEnumerable data { get; set; }
 
-        /// <summary>-1 when not asked for; then left out of the JSON.</summary>
+        /// <summary>-1 (left out of the JSON) unless asked for.</summary>
         [JsonIgnore]
         public int totalCount { get; set; } = -1;
 
-        /// <summary>-1 when not asked for; then left out of the JSON.</summary>
+        /// <summary>-1 (left out of the JSON) unless asked for.</summary>
         [JsonIgnore]
         public int groupCount { get; set; } = -1;
 
@@ -28,7 +28,7 @@ namespace DevExtreme.AspNet.Data.ResponseModel
         private int? GroupCountJson => groupCount < 0 ? null : groupCount;
     }
 
-    /// <summary>A group: its key, and either its rows or subgroups, or null with only the count.</summary>
+    /// <summary>A group's key with its rows or subgroups, or with items null and only the row count.</summary>
     public class Group
     {
         [JsonPropertyName("key")]

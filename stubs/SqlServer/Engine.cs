@@ -40,7 +40,16 @@ sealed class Engine : IDisposable
     db.CreateFunction("tsql_right", (string? s, long n) => s?[(s.Length - (int)Math.Clamp(n, 0, s.Length))..]);
     db.CreateFunction("SERVERPROPERTY", (string? p) => p?.ToLowerInvariant() == "engineedition" ? 3L : (long?)null);
     db.CreateFunction("DB_NAME", () => "CertAuth");
+    db.CreateFunction("tsql_datepart", (string part, string? v) => v == null ? (long?)null : DatePart(part, DateTime.Parse(v, CultureInfo.InvariantCulture)));
   }
+
+  static long DatePart(string part, DateTime d) => part.ToLowerInvariant() switch
+  {
+    "year" or "yy" or "yyyy" => d.Year, "quarter" or "qq" or "q" => (d.Month + 2) / 3, "month" or "mm" or "m" => d.Month,
+    "dayofyear" or "dy" or "y" => d.DayOfYear, "day" or "dd" or "d" => d.Day, "weekday" or "dw" => (long)d.DayOfWeek + 1,
+    "hour" or "hh" => d.Hour, "minute" or "mi" or "n" => d.Minute, "second" or "ss" or "s" => d.Second,
+    _ => throw new SqlError(155, $"'{part}' is not a recognized datepart option.")
+  };
 
   public void Dispose() { if (gate.Wait(2000)) db.Dispose(); }
 

@@ -296,6 +296,7 @@ static class Sql
       if (k.Is("(")) { depth++; W("(", k.Sp); continue; }
       if (k.Is(")")) { Lim(depth); depth--; W(")", k.Sp); continue; }
       if (k.IsName && k.S.Equals("dbo", OrdinalIgnoreCase) && i + 2 < t.Count && t[i + 1].Is(".")) { i++; t[i + 1] = t[i + 1] with { Sp = k.Sp }; continue; }
+      if (k.Is("DATEPART") && nextParen && i + 3 < t.Count) { depth++; W($"tsql_datepart('{t[i + 2].S}',", k.Sp); i += 3; continue; }
       if (k.Is("SELECT"))
       {
         W("SELECT", k.Sp);

@@ -44,6 +44,7 @@ namespace CertAuthAdmin.Tests
         [Fact]
         public async Task ItemsGridLoadsFiltersSortsPagesGroupsAndEdits()
         {
+            Assert.Contains("\"loadUrl\":\"/api/Items/Get\"", await client.GetStringAsync("/Items/DEItemsList"));
             foreach (var (name, team) in new[] { ("Grid Bat", "NYY"), ("Grid Ball", "NYY"), ("Grid Jersey", "TOR") })
                 await Send(HttpMethod.Post, "/api/Items/Post", null, new { ItemName = name, Team = team, Status = "A",
                     InitialDate = "2026-03-01T00:00:00", TimeStamp = "2026-03-01T00:00:00" });
@@ -71,6 +72,7 @@ namespace CertAuthAdmin.Tests
         [Fact]
         public async Task CollectorsGridEditsAndListsACollectorsItems()
         {
+            Assert.Contains("\"updateUrl\":\"/api/Collectors/Put\"", await client.GetStringAsync("/Collectors/DECollectorsList"));
             var id = JsonDocument.Parse(await (await Send(HttpMethod.Post, "/api/Collectors/Post", null, new { CollectorFirstName = "Grace",
                 CollectorLastName = "Hopper", DisplayName = true, Status = "A", TimeStamp = "2026-03-01T00:00:00" })).Content.ReadAsStringAsync()).RootElement.GetInt32();
             await Send(HttpMethod.Put, "/api/Collectors/Put", id, new { CollectorCity = "Arlington" });

@@ -86,6 +86,7 @@ namespace CertAuthAdmin.Tests
             site.Sql("INSERT INTO CollectorItems (CollectorID, ItemID, TimeStamp) VALUES (@c, @i, @ts)", ("@c", id), ("@i", item), ("@ts", DateTime.Now));
             var owned = (await Get($"/api/Collectors/GetItem?id={id}")).EnumerateArray().Single();
             Assert.Equal(("Cap", "Jersey", "Sports"), (owned.GetProperty("ItemName").GetString(), owned.GetProperty("ItemTypeDesc").GetString(), owned.GetProperty("CategoryDesc").GetString()));
+            Assert.Equal("Cap", new CertAuthAdmin.Models.CollectorItemsDA().GetItem(id).Single().ItemName);
 
             await Send(HttpMethod.Delete, "/api/Collectors/Delete", id, null);
             Assert.Equal(0, site.Sql("SELECT COUNT(*) FROM Collectors WHERE Id = @id", ("@id", id)));
@@ -95,13 +96,15 @@ namespace CertAuthAdmin.Tests
         public async Task UsersApiAddsFindsVerifiesChangesAndDeletes()
         {
             await Send(HttpMethod.Post, "/api/Users/Post", null, new { UserID = "api@example.com", FirstName = "Alan", LastName = "Turing",
-                UserType = "Usr", Status = "A", TimeStamp = "2026-03-01T00:00:00" });
+                UserType = "Usr", Passphrase = "open sesame", Status = "A", TimeStamp = "2026-03-01T00:00:00" });
             await Send(HttpMethod.Put, "/api/Users/Put", "api@example.com", new { FirstName = "Alan M." });
 
             var byId = (await Get("/api/Users/GetByUserID?UID=api%40example.com")).EnumerateArray().Single();
             Assert.Equal("Alan M.", byId.GetProperty("FirstName").GetString());
             var grid = await Get($"/api/Users/Get?filter={Q(new object[] { "LastName", "=", "Turing" })}");
             Assert.Single(grid.GetProperty("data").EnumerateArray());
+            Assert.False(byId.TryGetProperty("Passphrase", out _));
+            Assert.False(grid.GetProperty("data")[0].TryGetProperty("Passphrase", out _));
             Assert.True((await Get("/api/Users/VerifyUserID?UserID=api%40example.com")).GetBoolean());
             Assert.Equal("User nobody@example.com does not exist.", (await Get("/api/Users/VerifyUserID?UserID=nobody%40example.com")).GetString());
 

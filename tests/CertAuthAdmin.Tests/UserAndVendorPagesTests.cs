@@ -80,5 +80,23 @@ namespace CertAuthAdmin.Tests
             await SiteFixture.PostForm(client, $"/VendorMstr/VendorEdit?editID={id}", vendor);
             Assert.Equal("Page Sports Ltd", site.Sql("SELECT VendorName FROM VendorMstr WHERE Id = @id", ("@id", id)));
         }
+
+        [Fact]
+        public async Task VendorPagesRefuseAPortalUserThatDoesNotExist()
+        {
+            var client = site.Client();
+            var vendor = new Dictionary<string, string>
+            {
+                ["VendorMstr.VendorId"] = "V-NONE", ["VendorMstr.VendorName"] = "No User Sports", ["VendorMstr.Status"] = "A", ["UserID"] = "nobody@example.com"
+            };
+            Assert.Contains("User nobody@example.com does not exist.", await (await SiteFixture.PostForm(client, "/VendorMstr/AddVendor", vendor)).Content.ReadAsStringAsync());
+            Assert.Equal(0, site.Sql("SELECT COUNT(*) FROM VendorMstr WHERE VendorId = N'V-NONE'"));
+
+            var id = site.Sql("INSERT INTO VendorMstr (VendorId, VendorName, Status, TimeStamp) OUTPUT INSERTED.Id VALUES (N'V-NONE', N'No User Sports', N'A', @ts)", ("@ts", DateTime.Now));
+            vendor["VendorMstr.Id"] = id.ToString();
+            vendor["VendorMstr.VendorName"] = "Renamed";
+            Assert.Contains("User nobody@example.com does not exist.", await (await SiteFixture.PostForm(client, $"/VendorMstr/VendorEdit?editID={id}", vendor)).Content.ReadAsStringAsync());
+            Assert.Equal("No User Sports", site.Sql("SELECT VendorName FROM VendorMstr WHERE Id = @id", ("@id", id)));
+        }
     }
 }

@@ -173,12 +173,17 @@ namespace CertAuthAdmin.Controllers
         }
 
         [HttpDelete]
-        public async Task Delete(int key)
+        public async Task<IActionResult> Delete(int key)
         {
             var model = await _context.Collectors.FirstOrDefaultAsync(item => item.Id == key);
 
+            if (model == null)
+                return StatusCode(409, "Collectors not found");
+
             _context.Collectors.Remove(model);
             await _context.SaveChangesAsync();
+
+            return Ok();
         }
 
 

@@ -173,14 +173,17 @@ namespace CertAuthAdmin.Controllers
         }
 
         [HttpDelete]
-        public async Task Delete(int key)
+        public async Task<IActionResult> Delete(int key)
         {
-            // FirstOrDefaultAsync returns null for an unknown key, and that null is passed
-            // directly to Remove.
             var model = await _context.Items.FirstOrDefaultAsync(item => item.Id == key);
+
+            if (model == null)
+                return StatusCode(409, "Items not found");
 
             _context.Items.Remove(model);
             await _context.SaveChangesAsync();
+
+            return Ok();
         }
 
         /// <summary>

@@ -36,7 +36,6 @@ namespace CertAuthAdmin.Controllers
                 i.TagID,
                 i.PhotoBLOB,
                 i.EmployeeSecurity,
-                i.Passphrase,
                 i.Status,
                 i.TimeStamp
             });
@@ -92,12 +91,17 @@ namespace CertAuthAdmin.Controllers
         }
 
         [HttpDelete]
-        public async Task Delete(string key)
+        public async Task<IActionResult> Delete(string key)
         {
             var model = await _context.Users.FirstOrDefaultAsync(item => item.UserID == key);
 
+            if (model == null)
+                return StatusCode(409, "User not found");
+
             _context.Users.Remove(model);
             await _context.SaveChangesAsync();
+
+            return Ok();
         }
 
         [HttpGet]

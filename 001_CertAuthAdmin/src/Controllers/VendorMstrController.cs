@@ -146,12 +146,17 @@ namespace CertAuthAdmin.Controllers
         }
 
         [HttpDelete]
-        public async Task Delete(int key)
+        public async Task<IActionResult> Delete(int key)
         {
             var model = await _context.VendorMstr.FirstOrDefaultAsync(item => item.Id == key);
 
+            if (model == null)
+                return StatusCode(409, "VendorMstr not found");
+
             _context.VendorMstr.Remove(model);
             await _context.SaveChangesAsync();
+
+            return Ok();
         }
 
         private void PopulateModel(VendorMstr model, IDictionary values)

@@ -17,6 +17,7 @@ namespace CertAuth.Domain
         public string TagID { get; set; }
         public string PhotoBLOB { get; set; }
         public string EmployeeSecurity { get; set; }
+        [System.Text.Json.Serialization.JsonIgnore]
         public string Passphrase { get; set; }
         public string Status { get; set; }
         public DateTime TimeStamp { get; set; }

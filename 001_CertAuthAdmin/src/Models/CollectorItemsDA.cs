@@ -22,6 +22,7 @@ namespace CertAuthAdmin.Models
             {
                 SqlCommand cmd = new SqlCommand("Collectors_ItemList_GetByCollectorID", conn);
                 cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@CollectorID", id);
                 conn.Open();
                 SqlDataReader sqlreader = cmd.ExecuteReader();
                 while (sqlreader.Read())

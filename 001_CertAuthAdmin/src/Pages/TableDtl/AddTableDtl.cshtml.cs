@@ -65,7 +65,7 @@ namespace CertAuthAdmin.Pages.TableDtl
             if (!ModelState.IsValid)
             {
                 LoadLists();
-                return RedirectToPage("./TableDtlList", new { TableCode = TableCode });
+                return Page();
             }
 
             _context.TableDtl.Add(TableDtl);

@@ -69,6 +69,13 @@ namespace CertAuthAdmin.Pages.VendorMstr
 
             }
 
+            if (_user == null)
+            {
+                ModelState.AddModelError("UserID", $"User {UserID} does not exist.");
+                LoadLists();
+                return Page();
+            }
+
             VendorMstr.TimeStamp = DateTime.Now;
             _context.VendorMstr.Add(VendorMstr);
             try
@@ -88,6 +95,7 @@ namespace CertAuthAdmin.Pages.VendorMstr
                 {
                     return BadRequest();
                 }
+                throw;
             }
 
             return RedirectToPage("./VendorList");

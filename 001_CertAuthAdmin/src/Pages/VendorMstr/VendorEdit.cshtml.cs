@@ -88,6 +88,13 @@ namespace CertAuthAdmin.Pages.VendorMstr
 
             }
 
+            if (_user == null)
+            {
+                ModelState.AddModelError("UserID", $"User {UserID} does not exist.");
+                LoadLists();
+                return Page();
+            }
+
             VendorMstr.TimeStamp = DateTime.Now;
             _context.Attach(VendorMstr).State = EntityState.Modified;
 

@@ -22,9 +22,9 @@ namespace CertAuthAdmin.Tests
         public SiteFixture()
         {
             var dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "001_CertAuthAdmin", "src", "db", "CertAuth.sql")))
+            while (!File.Exists(Path.Combine(dir, "CertAuthAdmin", "db", "CertAuth.sql")))
                 dir = Path.GetDirectoryName(dir);
-            Db = TdsServer.Start(0, Path.Combine(dir, "001_CertAuthAdmin", "src", "db", "CertAuth.sql"));
+            Db = TdsServer.Start(0, Path.Combine(dir, "CertAuthAdmin", "db", "CertAuth.sql"));
             ConnStr = $"Server=127.0.0.1,{Db.Port};Database=CertAuth;User ID=sa;Password=x;Encrypt=False;TrustServerCertificate=True";
             Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(b =>
                 b.ConfigureAppConfiguration((_, cfg) => cfg.AddInMemoryCollection(

@@ -46,7 +46,7 @@ namespace CertAuthAdmin.Controllers
             // Projecting to an anonymous type keeps the query as IQueryable, so DataSourceLoader
             // can translate the grid's paging, sorting and filtering into SQL instead of loading
             // every row.
-            var sn = _context.Items.Select(i => new {
+            var items = _context.Items.Select(i => new {
                 i.Id,
                 i.Category,
                 i.Team,
@@ -64,7 +64,7 @@ namespace CertAuthAdmin.Controllers
                 i.TimeStamp
             });
 
-            var result = await DataSourceLoader.LoadAsync(sn, loadOptions);
+            var result = await DataSourceLoader.LoadAsync(items, loadOptions);
             return Json(result);
         }
 
@@ -72,7 +72,7 @@ namespace CertAuthAdmin.Controllers
         public IEnumerable<Items_WD> GetAll_WD()
         {
             var connStr = Globals.connStr;
-            var temp = new List<CertAuth.Domain.Items_WD>();
+            var list = new List<CertAuth.Domain.Items_WD>();
             using (SqlConnection conn = new SqlConnection(connStr))
             {
                 SqlCommand cmd = new SqlCommand("Items_GetAllWD", conn);
@@ -97,11 +97,11 @@ namespace CertAuthAdmin.Controllers
                     // InitialDate and TimeStamp are cast directly, so a NULL in either column
                     // throws an InvalidCastException for the whole request.
                     tbl.InitialDate = (DateTime)rdr["InitialDate"];
-                    string temp1 = rdr["InitialVendorKey"].ToString();
+                    string initialVendorKey = rdr["InitialVendorKey"].ToString();
                     // ToString() on a DBNull column yields an empty string, so an empty result
                     // marks a NULL key; the int cast only runs when a value is present, and NULL
                     // is stored as 0.
-                    if (temp1 != "")
+                    if (initialVendorKey != "")
                     {
                         tbl.InitialVendorKey = (int)rdr["InitialVendorKey"];
                     } else
@@ -110,8 +110,8 @@ namespace CertAuthAdmin.Controllers
                     }
                     // RFIDKey follows the same NULL rule as InitialVendorKey: a NULL column
                     // becomes 0 rather than failing the cast.
-                    string temp2 = rdr["RFIDKey"].ToString();
-                    if (temp2 != "")
+                    string rfidKey = rdr["RFIDKey"].ToString();
+                    if (rfidKey != "")
                     {
                         tbl.RFIDKey = (int)rdr["RFIDKey"];
                     }
@@ -124,11 +124,11 @@ namespace CertAuthAdmin.Controllers
                     tbl.Status = rdr["Status"].ToString();
                     tbl.StatusDesc = rdr["StatusDesc"].ToString();
                     tbl.TimeStamp = (DateTime)rdr["TimeStamp"];
-                    temp.Add(tbl);
+                    list.Add(tbl);
                 }
                 conn.Close();
             }
-            return temp;
+            return list;
         }
 
 

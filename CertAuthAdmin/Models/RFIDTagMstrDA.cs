@@ -87,14 +87,14 @@ namespace CertAuthAdmin.Models
                     // The key goes through its string form so that a NULL vendor (empty string)
                     // maps to 0. For example, NULL gives 0 and 17 gives 17. A 0 from this method
                     // therefore means no vendor.
-                    string xx = sqlreader["SoldToVendorKey"].ToString();
-                    if (xx == "")
+                    string soldToVendorKey = sqlreader["SoldToVendorKey"].ToString();
+                    if (soldToVendorKey == "")
                     {
                         rfidmstrWD1.SoldToVendorKey = 0;
                     }
                     else
                     {
-                        rfidmstrWD1.SoldToVendorKey =  Convert.ToInt32(xx);
+                        rfidmstrWD1.SoldToVendorKey =  Convert.ToInt32(soldToVendorKey);
                     }
                     rfidmstrWD1.VendorName = sqlreader["VendorName"].ToString();
                     rfidmstrWD1.Status = sqlreader["Status"].ToString();
@@ -128,8 +128,8 @@ namespace CertAuthAdmin.Models
                     rfidmstrTagWD.TagUID = sqlreader["TagUID"].ToString();
                     // A NULL RFIDKey turns into an empty string and is stored as 0. A non-empty
                     // value is cast from the raw column.
-                    string xx = sqlreader["RFIDKey"].ToString();
-                    if  (xx != "" )
+                    string rfidKey = sqlreader["RFIDKey"].ToString();
+                    if  (rfidKey != "" )
                     {
                         rfidmstrTagWD.RFIDKey = (int)sqlreader["RFIDKey"];
                     } 

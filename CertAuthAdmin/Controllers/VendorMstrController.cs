@@ -107,8 +107,7 @@ namespace CertAuthAdmin.Controllers
                 }
                 conn.Close();
             }
-            IEnumerable<VendorMstr_WD> rtn = tbl;
-            return rtn;
+            return tbl;
         }
 
         [HttpPost]

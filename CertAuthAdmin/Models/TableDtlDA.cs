@@ -37,8 +37,7 @@ namespace CertAuthAdmin.Models
                 SqlDataReader sqlreader = cmd.ExecuteReader();                 
                 while (sqlreader.Read())
                 {
-                    string aa = sqlreader["DetailCode"].ToString();
-                    lst.Add(aa);
+                    lst.Add(sqlreader["DetailCode"].ToString());
                 }
  
                 conn.Close();

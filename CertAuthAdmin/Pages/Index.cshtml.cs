@@ -64,8 +64,7 @@ namespace CertAuthAdmin.Pages
         {
             foreach (var claim in User.Claims)
             {
-                string t = claim.Type;
-                switch(t){
+                switch(claim.Type){
                     case "http://schemas.microsoft.com/identity/claims/objectidentifier":
                         oid = claim.Value;
                         break;
